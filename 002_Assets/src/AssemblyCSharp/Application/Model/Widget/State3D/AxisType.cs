@@ -1,0 +1,3 @@
+public enum AxisType {
+	X, Y, Z, Center
+}
