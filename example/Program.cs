@@ -67,7 +67,8 @@ public static class Host
 
     static void Act(string name, Action<GameObject> act)
     {
-        var go = GameObject.Find(name);
+        int hash = name.LastIndexOf('#');
+        var go = hash < 0 ? GameObject.Find(name) : UnityPlayer.Objects().Where(g => g.name == name.Substring(0, hash) && g.activeInHierarchy).ElementAtOrDefault(int.Parse(name.Substring(hash + 1)) - 1);
         if (go == null) Console.WriteLine("no active object " + name);
         else act(go);
         UnityPlayer.Frame();

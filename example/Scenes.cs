@@ -6,6 +6,11 @@ public static partial class Scenes
     public static void Register()
     {
         UnityPlayer.RegisterScene("NativePanelsDemo", NativePanelsDemo);
+        UnityPlayer.RegisterScene("InitGame", InitGame);
+        UnityPlayer.RegisterScene("MainMenu", MainMenu);
+        UnityPlayer.RegisterScene("OfflineMode", OfflineMode);
+        UnityPlayer.RegisterScene("MainMenuCategories", MainMenuCategories);
+        UnityPlayer.RegisterScene("App3D", App3D);
     }
 
     public static void NativePanelsDemo()

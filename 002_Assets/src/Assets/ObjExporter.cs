@@ -6,7 +6,6 @@ public static class ObjExporter {
 
 	public static string MeshToString(Mesh mesh) {
 		StringBuilder sb = new StringBuilder();
-		sb.Append("g ").Append(mesh.name).Append("\n");
 		foreach (Vector3 v in mesh.vertices) {
 			sb.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", v.x, v.y, v.z));
 		}

@@ -50,14 +50,18 @@ public class PrimitiveWidget : MonoBehaviour {
 		}
 		widgets.Clear();
 		if (!reuseEnclosedPoints) {
-			enclosedPoints = FindEnclosedPoints(app.GetModel().ModelResolution, PrimitiveType >= PrimitiveWidgetType.PassiveElemVoid);
+			enclosedPoints = PrimitiveType == PrimitiveWidgetType.Void ? new List<Vec3i>() : FindEnclosedPoints(app.GetModel().ModelResolution, PrimitiveType >= PrimitiveWidgetType.PassiveElemVoid);
 		}
 		StartCoroutine(CreateWidgets(app, onDone));
 	}
 
 	IEnumerator CreateWidgets(TopOpt3DApplication app, Action onDone) {
-		yield return null;
-		foreach (Vec3i p in PrimitiveType == PrimitiveWidgetType.Void ? new List<Vec3i>() : enclosedPoints) {
+		int frame = Time.frameCount;
+		while (Time.frameCount <= frame + 1) {
+			yield return null;
+		}
+		for (int i = 0; updating == 1 && i < enclosedPoints.Count; i++) {
+			Vec3i p = enclosedPoints[i];
 			MonoBehaviour w;
 			if (PrimitiveType == PrimitiveWidgetType.Load) {
 				w = app.CreateLoadWidget(LoadDirection * LoadScale / enclosedPoints.Count, p, Vec3i.one);
