@@ -10,6 +10,11 @@ public static partial class Scenes
         UnityPlayer.RegisterScene("MainMenu", MainMenu);
         UnityPlayer.RegisterScene("OfflineMode", OfflineMode);
         UnityPlayer.RegisterScene("MainMenuCategories", MainMenuCategories);
+        UnityPlayer.RegisterScene("GameScene", GameScene);
+        UnityPlayer.RegisterScene("EditorMenu", EditorMenu);
+        UnityPlayer.RegisterScene("EditorLevelsMenu", EditorLevelsMenu);
+        UnityPlayer.RegisterScene("Editor", Editor);
+        UnityPlayer.RegisterScene("App25", App25);
         UnityPlayer.RegisterScene("App3D", App3D);
     }
 

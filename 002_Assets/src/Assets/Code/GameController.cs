@@ -87,7 +87,7 @@ public class GameController : MonoBehaviour {
 
 	void OnDestroy () {
 		if (runner != null) {
-			runner.Destroy();
+			runner.SoftDestroy();
 		}
 	}
 
