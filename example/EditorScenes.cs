@@ -10,7 +10,7 @@ public static partial class Scenes
         var canvas = new GameObject("Canvas");
         canvas.AddComponent<MeshRenderer>().sharedMaterial = Kit.Mat("Canvas");
         canvas.AddComponent<PainterCanvas>();
-        canvas.AddComponent<CanvasBorder>().BorderMaterial = Kit.Mat("Border");
+        canvas.AddComponent<CanvasBorder>();
         canvas.AddComponent<GUIPaintHandler>();
         new GameObject("DestroyParticles").AddComponent<ParticleSystem>().gameObject.AddComponent<DestroyParticleSystem>();
         new GameObject("BuildParticles").AddComponent<ParticleSystem>().gameObject.AddComponent<BuildParticleSystem>();
@@ -98,7 +98,7 @@ public static partial class Scenes
         var domain = new GameObject("Domain");
         domain.AddComponent<MeshRenderer>().sharedMaterial = Kit.Mat("Domain");
         domain.AddComponent<TextureUpdater>();
-        domain.AddComponent<CanvasBorder>().BorderMaterial = Kit.Mat("Border");
+        domain.AddComponent<CanvasBorder>();
 
         controller.uiCamera = new GameObject("UICamera").AddComponent<UICamera>();
         controller.messageBoxAnchor = Ngui<UIAnchor>("MessageBox", controller.uiCamera);
@@ -213,9 +213,8 @@ public static partial class Scenes
             component.topologyComponentType = type;
             component.material = Mat(name);
             component.hatchingMaterial = Mat("Hatching");
-            var quad = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
-            quad.RecalculateBounds();
-            component.selectorComponent = component.lineObject = component.hatchingMesh = quad;
+            component.selectorComponent = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+            component.selectorComponent.RecalculateBounds();
             return prefab;
         }
     }
