@@ -75,7 +75,7 @@ public static partial class Scenes
         result.material = new Material(Shader.Find("Diffuse"));
         result.prefab = UnityPlayer.Prefab("Voxel");
         var voxels = result.gameObject.AddComponent<SymmetryVoxels>();
-        voxels.sourceMesh = result.prefab.AddComponent<MeshFilter>().sharedMesh = Cube();
+        voxels.sourceMesh = result.prefab.AddComponent<MeshFilter>().sharedMesh = VoxelMesh();
         voxels.meshR = result.prefab.AddComponent<MeshRenderer>();
         voxels.meshR.sharedMaterial = result.voxelMaterial = new Material(Shader.Find("Diffuse"));
 
@@ -252,7 +252,7 @@ public static partial class Scenes
         Ngui<UILabel>("VolumeLabel", app.volumeFragSlider);
     }
 
-    static Mesh Cube()
+    static Mesh VoxelMesh()
     {
         var vertices = new Vector3[24];
         var normals = new Vector3[24];

@@ -41,6 +41,7 @@ public static class Host
         switch (words[0])
         {
             case "click": Act(rest, NGUIHost.Click); break;
+            case "drag": Act(words[1], go => NGUIHost.Drag(go, new Vector2(Number(words[2]), Number(words[3])))); break;
             case "type": Act(words.Length > 1 ? words[1] : "", go => NGUIHost.Type(go, words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "")); break;
             case "gui": GUIHost.Press(rest); UnityPlayer.Frame(); break;
             case "mouse":

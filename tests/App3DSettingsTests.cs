@@ -122,7 +122,7 @@ public class App3DSettingsTests : IDisposable
         Assert.Equal("Invalid email address", Text("ExportError"));
         Do("type Email user@example.org", "click Send");
         string mail = Path.Combine(dir, "mail");
-        Until(() => Directory.Exists(mail) && Directory.GetFiles(mail, "*.obj").Length == 1);
+        Until(() => Text("SendStatus") == "Succesfully send to user@example.org");
         Assert.Contains("To: user@example.org", File.ReadAllText(Directory.GetFiles(mail, "*.txt").Single()));
         Assert.StartsWith("v ", File.ReadAllText(Directory.GetFiles(mail, "*.obj").Single()));
         Until(() => !Shown("ExportDialog"));
@@ -157,7 +157,7 @@ public class App3DSettingsTests : IDisposable
         Near(target + Vector3.right * app.rotateAroundTarget.radius, camera.position);
         Do("click FaceZ-", "frames 61");
         Near(Vector3.forward, camera.forward);
-        GameObject.Find("FaceZ-").SendMessage("OnDrag", new Vector2(0.5f, 0.2f));
+        Do("drag FaceZ- 0.5 0.2");
         Assert.True((camera.forward - Vector3.forward).magnitude > 0.1f);
         Assert.True(Quaternion.Angle(camera.rotation, Quaternion.Inverse(cube.localRotation)) < 0.01f);
         Near(target - camera.forward * app.rotateAroundTarget.radius, camera.position);

@@ -25,6 +25,13 @@ public static class NGUITools
 
 public static class NGUIHost
 {
+    public static void Drag(GameObject go, Vector2 delta)
+    {
+        go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+    }
+
     public static void Click(GameObject go)
     {
         UIToggle t = go.GetComponent<UIToggle>();
