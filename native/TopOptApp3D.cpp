@@ -6,6 +6,7 @@
 #include <cstdint>
 #include <cstdio>
 #include <map>
+#include <mutex>
 #include <vector>
 using std::vector;
 
@@ -243,6 +244,11 @@ void marchingCubes(const int* sym, float thr) {
 }
 }  // namespace
 
+// Held while a call works on the solver, and for good once the process exits, so that a solver
+// thread still running then waits instead of using the libraries that exit tears down.
+std::mutex& busy = *new std::mutex;
+struct ExitGuard { ~ExitGuard() { busy.lock(); } } exitGuard;
+
 extern "C" {
 int topOptApp3DVersion() { return 1; }
 
@@ -250,6 +256,7 @@ void setMCInterpolation(int interpolationType) { mcInterpolation = interpolation
 
 int initTopOpt(int nelx, int nely, int nelz, double volumeConstraint, int numberOfLoads, const double* load, int numberOfSupports,
                const double* support, int64_t restartId, float rmin, const short* passiveElements, char* debugMsg) {
+  std::lock_guard<std::mutex> lock(busy);
   debugMsg[0] = 0;
   if (nelx < 1 || nely < 1 || nelz < 1) return fail(debugMsg, 4, "Invalid resolution");
   if (!S.started) { cholmod_start(&S.cm); S.cm.nmethods = 1; S.cm.method[0].ordering = CHOLMOD_METIS; S.started = true; }
@@ -292,6 +299,7 @@ int initTopOpt(int nelx, int nely, int nelz, double volumeConstraint, int number
 
 int iterateTopOptMC(const int* symmetry, float visualizeTreshold, float* outDensities, float* objectiveFunction, int* mcDataSizeOut,
                     char* debugMsg, int* errorMsg) {
+  std::lock_guard<std::mutex> lock(busy);
   debugMsg[0] = 0;
   errorMsg[0] = 0;
   if (!S.ready) return errorMsg[0] = fail(debugMsg, 1, "Not initialized");
@@ -366,6 +374,7 @@ int iterateTopOptMC(const int* symmetry, float visualizeTreshold, float* outDens
 }
 
 void getMarchingCubeData(int* indicesOut, float* verticesOut, float* normalsOut) {
+  std::lock_guard<std::mutex> lock(busy);
   std::copy(S.mcIdx.begin(), S.mcIdx.end(), indicesOut);
   std::copy(S.mcPos.begin(), S.mcPos.end(), verticesOut);
   std::copy(S.mcNrm.begin(), S.mcNrm.end(), normalsOut);
