@@ -78,13 +78,7 @@ public static partial class Scenes
         list.levelList = list.gameObject.AddComponent<LevelListEditor>();
         list.titleLabel = Ngui<UILabel>("TitleLabel", list);
         list.backButton = Ngui<UIButton>("BackButton", list);
-        list.categoriesPanel = Ngui<UIPanel>("CategoriesPanel", list);
-        list.categoriesPanel.gameObject.AddComponent<UIScrollView>();
-        list.grid = Ngui<UIGrid>("Grid", list.categoriesPanel);
-        list.LevelButtonPrefab = UnityPlayer.Prefab("LevelButton");
-        Ngui<UILabel>("Label", list.LevelButtonPrefab.transform);
-        Ngui<UILabel>("LevelId", list.LevelButtonPrefab.transform);
-        Ngui<UISprite>("StarLabel", list.LevelButtonPrefab.transform);
+        LevelGrid(list, list);
     }
 
     public static void Editor()

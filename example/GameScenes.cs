@@ -65,7 +65,12 @@ public static partial class Scenes
         select.globalLevelButton = Ngui<UIButton>("GlobalLevelButton", select);
         select.localLevelButton = Ngui<UIButton>("LocalLevelButton", select);
         select.globalLevelButton.gameObject.AddComponent<UIToggle>().group = select.localLevelButton.gameObject.AddComponent<UIToggle>().group = 1;
-        list.categoriesPanel = Ngui<UIPanel>("CategoriesPanel", select);
+        LevelGrid(list, select);
+    }
+
+    static void LevelGrid(LevelListGUI list, Component parent)
+    {
+        list.categoriesPanel = Ngui<UIPanel>("CategoriesPanel", parent);
         list.categoriesPanel.gameObject.AddComponent<UIScrollView>();
         list.grid = Ngui<UIGrid>("Grid", list.categoriesPanel);
         list.LevelButtonPrefab = UnityPlayer.Prefab("LevelButton");
