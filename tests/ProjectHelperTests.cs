@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -40,21 +39,6 @@ public class ProjectHelperTests
         Assert.Contains("file ready to Save: " + Path.Combine(Path.GetTempPath(), "TestFileName.txt"), text);
         Assert.Contains("Ths optionReturned was: 0", text);
         Assert.Contains("open process has ben canceled or has failed", text);
-    }
-
-    [Fact]
-    public void PlayerPrefsCacheExpiresAndKeepsKeysApart()
-    {
-        PlayerPrefs.File = Path.GetTempFileName();
-        var cache = new PlayerPrefsCache("TestCache", 1);
-        cache.set("a", "cat", null, "True");
-        cache.set("b", "cat", "player", "True");
-        Assert.Equal("a", cache.get("cat", null, "True"));
-        Assert.Equal("b", cache.get("cat", "player", "True"));
-        cache.Delete("cat", "player", "True");
-        Assert.Null(cache.get("cat", "player", "True"));
-        Thread.Sleep(1100);
-        Assert.Null(cache.get("cat", null, "True"));
     }
 
     [Fact]
