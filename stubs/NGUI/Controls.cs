@@ -52,7 +52,6 @@ public class UIEventListener : MonoBehaviour
 
 public class UIButton : MonoBehaviour
 {
-    public static UIButton current;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 }
 
@@ -95,7 +94,6 @@ public class UIToggle : MonoBehaviour
 
 public class UISlider : MonoBehaviour
 {
-    public static UISlider current;
     public int numberOfSteps;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     float mValue = 1f;
@@ -108,10 +106,7 @@ public class UISlider : MonoBehaviour
             float before = this.value;
             mValue = Mathf.Clamp01(value);
             if (before == this.value) return;
-            UISlider prev = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = prev;
         }
     }
 
@@ -120,7 +115,6 @@ public class UISlider : MonoBehaviour
 
 public class UIPopupList : MonoBehaviour
 {
-    public static UIPopupList current;
     public List<string> items = new List<string>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     string mSelected;
@@ -132,10 +126,7 @@ public class UIPopupList : MonoBehaviour
         {
             if (mSelected == value) return;
             mSelected = value;
-            UIPopupList prev = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = prev;
         }
     }
 }
@@ -143,7 +134,6 @@ public class UIPopupList : MonoBehaviour
 public class UIInput : MonoBehaviour
 {
     public UILabel label;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     string mValue = "";
 
@@ -156,7 +146,6 @@ public class UIInput : MonoBehaviour
             mValue = value;
             if (label == null) label = GetComponentInChildren<UILabel>();
             if (label != null) label.text = value;
-            EventDelegate.Execute(onChange);
         }
     }
 }

@@ -37,12 +37,7 @@ public static class NGUIHost
         UIToggle t = go.GetComponent<UIToggle>();
         if (t != null && t.enabled && (t.group == 0 || !t.value)) t.value = !t.value;
         UIButton b = go.GetComponent<UIButton>();
-        if (b != null && b.enabled)
-        {
-            UIButton.current = b;
-            EventDelegate.Execute(b.onClick);
-            UIButton.current = null;
-        }
+        if (b != null && b.enabled) EventDelegate.Execute(b.onClick);
         UIEventListener listener = go.GetComponent<UIEventListener>();
         if (listener != null && listener.onClick != null) listener.onClick(go);
         go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);

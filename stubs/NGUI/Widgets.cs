@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum Pivot { Top = 1, Left = 3, Center, Right, Bottom = 7 }
 
     public Color color = Color.white;
     public Pivot rawPivot = Pivot.Center;
@@ -36,7 +36,7 @@ public class UIWidget : MonoBehaviour
 
 public class UIBasicSprite : UIWidget
 {
-    public enum Flip { Nothing, Horizontally, Vertically, Both }
+    public enum Flip { Nothing, Horizontally, Vertically }
 
     public Flip flip = Flip.Nothing;
 }

@@ -15,8 +15,8 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum DeviceType { Desktop = 3 }
 
     public static class Application
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum KeyCode { RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Ended, Canceled }
 
     public struct Touch
     {

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): PlayerPrefs, kept in a JSON file (PlayerPrefs.File, or env TOPOPT_PREFS).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
 
@@ -33,13 +32,8 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") { return Get(key, "s") ?? defaultValue; }
         public static int GetInt(string key, int defaultValue = 0) { var v = Get(key, "i"); return v == null ? defaultValue : int.Parse(v); }
-        public static float GetFloat(string key, float defaultValue = 0f) { var v = Get(key, "f"); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
         public static void SetString(string key, string value) { Set(key, "s", value); }
         public static void SetInt(string key, int value) { Set(key, "i", value.ToString()); }
-        public static void SetFloat(string key, float value) { Set(key, "f", value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { Prefs.Remove(key); }
-        public static void DeleteAll() { Prefs.Clear(); }
         public static void Save() { System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Prefs)); }
     }
 }

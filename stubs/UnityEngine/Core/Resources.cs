@@ -33,6 +33,5 @@ namespace UnityEngine
             var file = Directory.Exists(dir) ? Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path)) : null;
             return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
         }
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
     }
 }

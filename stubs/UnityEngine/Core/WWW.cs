@@ -41,7 +41,6 @@ namespace UnityEngine
         readonly Task<(byte[] body, string error)> task;
         public readonly string url;
 
-        public WWW(string url) : this(url, null) { }
         public WWW(string url, WWWForm form)
         {
             this.url = url;

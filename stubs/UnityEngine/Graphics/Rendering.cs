@@ -37,12 +37,11 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        public Vector3[] positions = new Vector3[2];
-        public void SetVertexCount(int count) { System.Array.Resize(ref positions, count); }
-        public void SetPosition(int index, Vector3 position) { positions[index] = position; }
+        public void SetVertexCount(int count) { }
+        public void SetPosition(int index, Vector3 position) { }
     }
 
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightShadows { None, Soft }
 
     public class Light : Behaviour
     {
@@ -52,12 +51,9 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float startSize = 1f, startLifetime = 5f, startSpeed = 5f;
-        public int particleCount;
-        public bool isPlaying;
-        public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) { particleCount++; }
-        public void Clear() { particleCount = 0; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) { }
+        public void Clear() { }
+        public void Play() { }
     }
 
     public class MeshFilter : Component
@@ -124,11 +120,10 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
+        public Material(Shader shader) { }
+        public Material(Material source) { name = source.name; props = new Dictionary<string, object>(source.props); }
 
         public Color color { get { return Get("_Color", Color.white); } set { props["_Color"] = value; } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -146,8 +141,8 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) { props[name] = value; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, RFloat = 18 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RFloat = 18 }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
@@ -160,7 +155,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public readonly TextureFormat format;
         Color[] pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -168,7 +162,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.format = format;
             pixels = new Color[width * height];
         }
 
@@ -189,20 +182,15 @@ namespace UnityEngine
 
     public class Texture3D : Texture
     {
-        public readonly int depth;
-        public readonly TextureFormat format;
         Color[] pixels;
 
         public Texture3D(int width, int height, int depth, TextureFormat format, bool mipmap)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
             pixels = new Color[width * height * depth];
         }
 
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void SetPixels(Color[] colors) { System.Array.Copy(colors, pixels, pixels.Length); }
         public void Apply() { }
     }
