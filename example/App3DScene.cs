@@ -40,6 +40,7 @@ public static partial class Scenes
         var viewCube = new GameObject("ViewCube").AddComponent<ViewCube>();
         viewCube.animationCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         viewCube.rotationSpeed = 180;
+        viewCube.transformVector = new Vector3(1, -1, -1);
         for (int f = 0; f < 6; f++)
         {
             var face = Ngui<ViewCubePart>("Face" + "XYZ"[f / 2] + (f % 2 == 0 ? "+" : "-"), viewCube);

@@ -90,7 +90,7 @@ struct Solver {
   int nx = 0, ny = 0, nz = 0, nel = 0, nfree = 0, grid = -1;
   int64_t restartId = 0;
   float rmin = -1;
-  bool ready = false, started = false;
+  bool ready = false, started = false, held = false;
   double volfrac = 0.5;
   vector<double> x, F;
   vector<char> passive, fixedDof;
@@ -160,6 +160,26 @@ void buildSystem() {
         S.kmap[e * 300 + m] = int(std::lower_bound(Ki + Kp[c], Ki + Kp[c + 1], r) - Ki);
       }
   S.L = cholmod_analyze(S.K, &S.cm);
+  // The supports hold the structure when each rigid motion (3 translations, 3 rotations about the
+  // centre) moves some fixed dof: the 6x6 Gram matrix of those motions on the fixed dofs has full rank.
+  double G[6][6] = {}, g0[6];
+  for (int d = 0; d < ndof; d++) {
+    if (!S.fixedDof[d]) continue;
+    int nd = d / 3, a = d % 3, p[3] = {nd / ((S.ny + 1) * (S.nz + 1)), nd / (S.nz + 1) % (S.ny + 1), nd % (S.nz + 1)};
+    double q[3] = {p[0] - S.nx / 2.0, p[1] - S.ny / 2.0, p[2] - S.nz / 2.0}, r[6] = {};
+    r[a] = 1;
+    r[3 + (a + 1) % 3] = q[(a + 2) % 3];
+    r[3 + (a + 2) % 3] = -q[(a + 1) % 3];
+    for (int i = 0; i < 6; i++)
+      for (int j = 0; j < 6; j++) G[i][j] += r[i] * r[j];
+  }
+  for (int i = 0; i < 6; i++) g0[i] = G[i][i];
+  S.held = true;
+  for (int k = 0; k < 6 && S.held; k++) {
+    S.held = G[k][k] > 1e-9 * g0[k];
+    for (int i = k + 1; i < 6 && S.held; i++)
+      for (int j = k + 1; j < 6; j++) G[i][j] -= G[i][k] * G[k][j] / G[k][k];
+  }
 }
 
 void buildFilter() {
@@ -317,10 +337,10 @@ int iterateTopOptMC(const int* symmetry, float visualizeTreshold, float* outDens
   for (size_t d = 0; d < S.F.size(); d++)
     if (S.freeOf[d] >= 0) ((double*)b->x)[S.freeOf[d]] = S.F[d];
   cholmod_factorize(S.K, S.L, &S.cm);
-  if (S.cm.status != CHOLMOD_OK) {
+  if (S.cm.status != CHOLMOD_OK || !S.held) {
     cholmod_free_dense(&b, &S.cm);
     errorMsg[0] = 1;
-    std::snprintf(debugMsg, 255, "The supports do not hold the structure (CHOLMOD status %d)", S.cm.status);
+    std::snprintf(debugMsg, 255, "The supports do not hold the structure");
     return 1;
   }
   cholmod_dense* u = cholmod_solve(CHOLMOD_A, S.L, b, &S.cm);
@@ -346,7 +366,7 @@ int iterateTopOptMC(const int* symmetry, float visualizeTreshold, float* outDens
     dcf[e] = s / (S.hs[e] * std::max(1e-3, S.x[e]));
   }
   double l1 = 0, l2 = 1e9, vol = 0;
-  while ((l2 - l1) / (l1 + l2) > 1e-3) {
+  for (int it = 0; it < 200 && (l2 - l1) / (l1 + l2) > 1e-3; it++) {
     double lmid = (l1 + l2) / 2;
     vol = 0;
     for (int e = 0; e < S.nel; e++) {

@@ -152,6 +152,9 @@ public class App3DSettingsTests : IDisposable
 
         Transform cube = GameObject.Find("ViewCube").transform, camera = Camera.main.transform;
         Vector3 target = app.rotateAroundTarget.targetTransform.position;
+        Assert.True(camera.position.y > target.y + 1);
+        Do("click FaceY+", "frames 61");
+        Assert.True(Vector3.Angle(Vector3.up, camera.position - target) < 2);
         Do("click FaceX+", "frames 61");
         Near(Vector3.left, camera.forward);
         Near(target + Vector3.right * app.rotateAroundTarget.radius, camera.position);

@@ -141,7 +141,7 @@ public class App3DTests : IDisposable
         Mouse(new Vector3(100, 700), "up");
         Assert.Empty(app.SelectedPrimitives);
         Vector3 a = S(cube.transform.position), b = S(sphere.transform.position);
-        Drag(Vector3.Min(a, b) - new Vector3(40, 40), Vector3.Max(a, b) + new Vector3(40, 40));
+        Drag(new Vector3(Mathf.Min(a.x, b.x) - 60, Mathf.Max(a.y, b.y) + 60), new Vector3(Mathf.Max(a.x, b.x) + 60, Mathf.Min(a.y, b.y) - 60));
         Assert.Equal(new HashSet<PrimitiveWidget> { cube, sphere }, new HashSet<PrimitiveWidget>(app.SelectedPrimitives));
 
         Click(new Vector3(6.5f, 7.5f, 7.5f));

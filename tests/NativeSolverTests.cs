@@ -130,4 +130,16 @@ public class NativeSolverTests
         Assert.Equal("Invalid Loads / Supports", held.error);
         Assert.Null(held.densities);
     }
+
+    [Fact]
+    public void SupportsThatLeaveAnAxisFreeGiveAnErrorWithoutHanging()
+    {
+        var model = Cantilever(8, 4, 4);
+        for (var supports = model.GetSupports(); supports.MoveNext();) supports.Current.Fixed = new Vec3i(1, 0, 1);
+        var results = Optimize(model, 2);
+        Assert.Equal("The supports do not hold the structure", results.Last().error);
+
+        for (var supports = model.GetSupports(); supports.MoveNext();) supports.Current.Fixed = Vec3i.one;
+        Assert.Null(Optimize(model, 1)[0].error);
+    }
 }
