@@ -99,6 +99,7 @@ public class EditorTests : GameSceneTestBase
         Open("EditorLevelsMenu", "AdminButton");
         Open("Editor", "LevelButton(Clone)");
         Assert.Equal("Crane", Level.name);
+        Assert.DoesNotContain("Crane", PlayerPrefs.GetString("LevelCache"));
         Assert.Null(GameObject.Find("SaveAndExitButton"));
         Open("EditorLevelsMenu", "AdminApproveButton");
         var crane = server.State.Levels.Single(l => l.Id == "Crane");

@@ -134,6 +134,7 @@ public class GameStartTests : IDisposable
         Assert.Equal(DB.DBType.OfflineDB, DB.type);
         Assert.Null(GameObject.Find("LoginPanel"));
         Assert.Null(GameObject.Find("EditorButton"));
+        UnityPlayer.RegisterScene("GameScene", Scenes.GameScene);
         Host.Run("click PlayButton");
         Until(() => Application.loadedLevelName == "MainMenuCategories" && Levels().Length == 2);
         Assert.Null(GameObject.Find("LocalLevelButton"));
@@ -143,17 +144,29 @@ public class GameStartTests : IDisposable
         Assert.Equal("Cantilever", gv.gameLevel.name);
         Assert.NotNull(gv.gameLevel.Model);
 
-        gv.levelStat.RegisterScore("101", 2, 0.027f, 1);
-        Run(DB.Level.SaveLevelStat(gv.levelStat, true));
-        Run(DB.GameplayStat.RegisterScore(Play("101", 2), gv.player, gv.OnNetworkError));
-        Assert.Equal(2, LevelOfflineDB.LoadLevelStatFromPrefs("1").GetNumberOfStars(gv.gameLevel));
+        UnityPlayer.Frames(3);
+        Find<GameGUI>().score = (float)(gv.gameLevel.star2Score * 1.001);
+        Host.Run("click SubmitButton");
+        Until(() => LevelOfflineDB.LoadLevelStatFromPrefs("1").GetNumberOfStars(gv.gameLevel) == 2);
 
         server = new GameServer();
         server.Start(new Uri(DB.SERVER).Port, "admin@example.com", mail);
-        Start();
-        Until(() => PlayerPrefs.GetString("GameplayStatOfflineDB" + DB.SERVER) == "[]");
+        gv = Start().globalValues;
+        Until(() => PlayerPrefs.GetString("GameplayStatOfflineDB" + DB.SERVER) == "[]" && server.State.Stats.Count == 1);
         Assert.Equal("101", server.State.Plays.Single()["level"]);
-        Assert.Equal(Find<GlobalValues>().player.playerid, server.State.Plays[0]["playerId"]);
+        Assert.Equal(gv.player.playerid, server.State.Plays[0]["playerId"]);
+        Assert.Equal((gv.player.playerid, "{\"101\":2}"), (server.State.Stats[0].Player, server.State.Stats[0].Data));
+        Host.Run("click PlayButton");
+        Until(() => Application.loadedLevelName == "MainMenuCategories" && Levels().Length == 2);
+        Assert.Equal(new[] { "star-label-2", null }, Stars());
+
+        server.Stop();
+        Host.Run("click LocalLevelButton");
+        Host.Run("click BackButton");
+        Until(() => Application.loadedLevelName == "OfflineMode" && Find<Login>() != null && gv.player != null);
+        UnityPlayer.Frames(3);
+        Host.Run("click PlayButton");
+        Until(() => Application.loadedLevelName == "MainMenuCategories" && Levels().Length == 2);
     }
 
     [Fact]
