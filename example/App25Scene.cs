@@ -45,6 +45,8 @@ public static partial class Scenes
         export.uiMirrorRight = Ngui<UIToggle>("MirrorRight", export.exportPanel);
         export.uiMirrorTop = Ngui<UIToggle>("MirrorTop", export.exportPanel);
         export.uiMirrorBottom = Ngui<UIToggle>("MirrorBottom", export.exportPanel);
+        export.uiMirrorLeft.group = export.uiMirrorRight.group = export.uiMirrorTop.group = export.uiMirrorBottom.group = 1;
+        export.uiMirrorLeft.optionCanBeNone = export.uiMirrorRight.optionCanBeNone = export.uiMirrorTop.optionCanBeNone = export.uiMirrorBottom.optionCanBeNone = true;
         export.thicknessLabel = Ngui<UILabel>("ThicknessLabel", export.exportPanel);
         export.thicknessSlider = Ngui<UISlider>("Thickness", export.exportPanel);
         export.emailTopLabel = Ngui<UILabel>("EmailLabel", export.exportPanel);

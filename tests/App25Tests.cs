@@ -105,6 +105,7 @@ public class App25Tests : IDisposable
         Host.Run("gui DISTRIBUTE");
         Drag(60, 20, 80, 22);
         Assert.Equal(new Vec2i(5, 0), load.DistributeSize);
+        Assert.Null(GameObject.Find("Grid"));
         Host.Run("gui LOAD_CASE");
         Click(60, 20);
         Assert.Equal(1, load.LoadId);
@@ -142,6 +143,29 @@ public class App25Tests : IDisposable
         Assert.Equal(5, Count(PassiveElementType.PassiveMaterial));
         Texture2D texture = app.textureUpdater.texture;
         Until(() => Enumerable.Range(4, 5).All(x => texture.GetPixel(x * 4 + 1, 8 * 4 + 1).r < 0.3f) && texture.GetPixel(17 * 4 + 1, 7 * 4 + 1).r > 0.7f && texture.GetPixel(17 * 4 + 1, 8 * 4 + 1).r > 0.7f);
+    }
+
+    [Fact]
+    public void DistributedLoadForcesMaterialUnderIt()
+    {
+        Host.Run("gui ADD_LOAD");
+        Click(48, 32);
+        Host.Run("gui DISTRIBUTE");
+        Drag(48, 32, 72, 32);
+        Assert.Equal(new Vec2i(6, 0), app.topOptModel.Loads[1].DistributeSize);
+        Until(() => Iteration() >= 100);
+        Assert.All(Enumerable.Range(12, 6), x => Assert.True(app.textureUpdater.texture.GetPixel(x * 4 + 1, 7 * 4 + 1).r < 0.5f));
+        Host.Run("gui MOVE");
+        Drag(58, 28.5f, 58, 20.5f);
+        Assert.Empty(UnityPlayer.Errors);
+    }
+
+    [Fact]
+    public void MoveSelectsALoadClickedCloseBesideIt()
+    {
+        Host.Run("gui MOVE");
+        Drag(96.5f, 24, 76.5f, 24);
+        Assert.Equal(new Vec2i(20, 6), app.topOptModel.Loads[0].Position);
     }
 
     [Fact]
@@ -209,6 +233,7 @@ public class App25Tests : IDisposable
         Assert.True(GameObject.Find("ExportPanel") != null);
         Export3DPreview preview = UnityEngine.Object.FindObjectOfType<Export3DPreview>();
         Assert.Same(app.textureUpdater.texture, preview.previewObject.GetComponent<UISpriteFlipable>().atlas.spriteMaterial.mainTexture);
+        Host.Run("click MirrorTop");
         Host.Run("click MirrorLeft");
         Assert.Equal(UIBasicSprite.Flip.Horizontally, preview.previewObjectMirror.GetComponent<UISpriteFlipable>().flip);
         Host.Run("type Thickness 0.5");
@@ -227,6 +252,8 @@ public class App25Tests : IDisposable
         Assert.Equal(2 * solid * 25.5f, model.volume, 1f);
         server.Stop();
         Host.Run("gui EXPORT_3D");
+        Host.Run("click MirrorLeft");
+        Assert.False(GameObject.Find("MirrorLeft").GetComponent<UIToggle>().value);
         Host.Run("click Export");
         Until(() => title.text == "Export error");
         Assert.NotEqual("", UnityEngine.Object.FindObjectOfType<Export3DPanel>().messageLabel.text);

@@ -121,20 +121,4 @@ public class SolverCoreTests
         ldl.Solve(b);
         for (int i = 0; i < 4; i++) Assert.Equal(x[i], b[i], 10);
     }
-
-    [Fact]
-    public void DistributedLoadForcesMaterialUnderIt()
-    {
-        var model = Cantilever();
-        int top = model.OptResolution.y;
-        model.CreateLoad(new Vec2i(5, top), 90, false).DistributeSize = new Vec2i(6, 0);
-        model.PassiveElements.UpdateForcedMaterialUsingDistributedLoads();
-
-        for (int x = 0; x < model.OptResolution.x; x++)
-        {
-            bool solid = model.PassiveElements.GetElement(new Vec2i(x, top - 1)) >= PassiveElementType.PassiveMaterial;
-            Assert.Equal(x >= 5 && x < 11, solid);
-        }
-        Assert.Equal(PassiveElementType.None, model.PassiveElements.GetElement(new Vec2i(7, top - 2)));
-    }
 }

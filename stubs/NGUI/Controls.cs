@@ -71,6 +71,7 @@ public class UIToggle : MonoBehaviour
 {
     public static UIToggle current;
     public int group;
+    public bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mIsActive;
 

@@ -35,7 +35,7 @@ public static class NGUIHost
     public static void Click(GameObject go)
     {
         UIToggle t = go.GetComponent<UIToggle>();
-        if (t != null && t.enabled && (t.group == 0 || !t.value)) t.value = !t.value;
+        if (t != null && t.enabled && (t.group == 0 || t.optionCanBeNone || !t.value)) t.value = !t.value;
         UIButton b = go.GetComponent<UIButton>();
         if (b != null && b.enabled) EventDelegate.Execute(b.onClick);
         UIEventListener listener = go.GetComponent<UIEventListener>();

@@ -27,12 +27,12 @@ namespace UnityEngine
 
         internal virtual List<Vector3> Triangles() { return new List<Vector3>(); }
 
-        internal virtual bool Cast(Vector3 o, Vector3 d, float r, float max, out RaycastHit hit)
+        internal virtual bool Cast(Vector3 o, Vector3 d, float r, float max, out RaycastHit hit, bool overlaps = false)
         {
             hit = new RaycastHit { distance = max };
             List<Vector3> t = Triangles();
             bool any = false;
-            for (int i = 0; i + 2 < t.Count; i += 3) any |= Geometry.Triangle(t[i], t[i + 1], t[i + 2], o, d, r, ref hit);
+            for (int i = 0; i + 2 < t.Count; i += 3) any |= Geometry.Triangle(t[i], t[i + 1], t[i + 2], o, d, r, ref hit, overlaps);
             hit.collider = this;
             return any;
         }
@@ -87,12 +87,12 @@ namespace UnityEngine
 
         internal override Bounds LocalBounds() { return new Bounds(center, Vector3.one * radius * 2f); }
 
-        internal override bool Cast(Vector3 o, Vector3 d, float r, float max, out RaycastHit hit)
+        internal override bool Cast(Vector3 o, Vector3 d, float r, float max, out RaycastHit hit, bool overlaps = false)
         {
             hit = new RaycastHit { distance = max, collider = this };
             Vector3 c = transform.TransformPoint(center);
             float R = WorldRadius();
-            if (!Geometry.Sphere(c, R + r, o, d, ref hit)) return false;
+            if (!Geometry.Sphere(c, R + r, o, d, ref hit, overlaps)) return false;
             hit.point = c + hit.normal * R;
             return true;
         }
@@ -134,14 +134,14 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~4;
 
-        static List<RaycastHit> Cast(Ray ray, float radius, float max, int mask)
+        static List<RaycastHit> Cast(Ray ray, float radius, float max, int mask, bool overlaps = false)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
             Vector3 d = ray.direction.normalized;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 RaycastHit h;
-                if (c.enabled && ((1 << c.gameObject.layer) & mask) != 0 && c.Cast(ray.origin, d, radius, max, out h)) hits.Add(h);
+                if (c.enabled && ((1 << c.gameObject.layer) & mask) != 0 && c.Cast(ray.origin, d, radius, max, out h, overlaps)) hits.Add(h);
             }
             return hits;
         }
@@ -170,7 +170,7 @@ namespace UnityEngine
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
-            return Cast(ray, radius, maxDistance, layerMask).ToArray();
+            return Cast(ray, radius, maxDistance, layerMask, true).ToArray();
         }
     }
 
@@ -199,28 +199,30 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool Sphere(Vector3 c, float R, Vector3 o, Vector3 d, ref RaycastHit hit)
+        public static bool Sphere(Vector3 c, float R, Vector3 o, Vector3 d, ref RaycastHit hit, bool overlaps)
         {
             Vector3 m = o - c;
             float b = Vector3.Dot(m, d), disc = b * b - (Vector3.Dot(m, m) - R * R);
             if (R <= 0f || disc < 0f) return false;
             float t = -b - Mathf.Sqrt(disc);
+            if (overlaps && Vector3.Dot(m, m) <= R * R) t = 0f;
             return Keep(t, o + d * t, (o + d * t - c).normalized, ref hit);
         }
 
-        static bool Capsule(Vector3 p, Vector3 q, float r, Vector3 o, Vector3 d, ref RaycastHit hit)
+        static bool Capsule(Vector3 p, Vector3 q, float r, Vector3 o, Vector3 d, ref RaycastHit hit, bool overlaps)
         {
             Vector3 u = (q - p).normalized, m = o - p;
             Vector3 dd = d - u * Vector3.Dot(d, u), mm = m - u * Vector3.Dot(m, u);
             float a = Vector3.Dot(dd, dd), b = Vector3.Dot(mm, dd), disc = b * b - a * (Vector3.Dot(mm, mm) - r * r);
             if (a < 1e-12f || disc < 0f) return false;
             float t = (-b - Mathf.Sqrt(disc)) / a, s = Vector3.Dot(o + d * t - p, u);
+            if (overlaps && Vector3.Dot(mm, mm) <= r * r) { t = 0f; s = Vector3.Dot(m, u); }
             if (s < 0f || s > (q - p).magnitude) return false;
             Vector3 on = p + u * s;
             return Keep(t, on, (o + d * t - on) / r, ref hit);
         }
 
-        public static bool Triangle(Vector3 a, Vector3 b, Vector3 c, Vector3 o, Vector3 d, float r, ref RaycastHit hit)
+        public static bool Triangle(Vector3 a, Vector3 b, Vector3 c, Vector3 o, Vector3 d, float r, ref RaycastHit hit, bool overlaps)
         {
             bool any = false;
             Vector3 n = Vector3.Cross(b - a, c - a);
@@ -234,9 +236,9 @@ namespace UnityEngine
                     any |= Keep(t, p, n, ref hit);
             }
             if (r <= 0f) return any;
-            any |= Capsule(a, b, r, o, d, ref hit) | Capsule(b, c, r, o, d, ref hit) | Capsule(c, a, r, o, d, ref hit);
+            any |= Capsule(a, b, r, o, d, ref hit, overlaps) | Capsule(b, c, r, o, d, ref hit, overlaps) | Capsule(c, a, r, o, d, ref hit, overlaps);
             foreach (Vector3 v in new[] { a, b, c })
-                if (Sphere(v, r, o, d, ref hit)) { hit.point = v; any = true; }
+                if (Sphere(v, r, o, d, ref hit, overlaps)) { hit.point = v; any = true; }
             return any;
         }
     }

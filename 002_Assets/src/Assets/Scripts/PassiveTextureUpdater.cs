@@ -48,7 +48,7 @@ public class PassiveTextureUpdater : MonoBehaviour
 
     public PassiveElementType GetElement(Vec2i p)
     {
-        return passiveElements.isValid(p) ? passiveElements.GetElement(p) : PassiveElementType.None;
+        return passiveElements.isValid(p) ? (PassiveElementType)((int)passiveElements.GetElement(p) & 0b11) : PassiveElementType.None;
     }
 
     public void SetElement(Vec2i p, PassiveElementType type)

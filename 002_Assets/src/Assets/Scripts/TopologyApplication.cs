@@ -45,6 +45,7 @@ public class TopologyApplication : MonoBehaviour
         if (modelChanged)
         {
             modelChanged = false;
+            topOptModel.PassiveElements.UpdateForcedMaterialUsingDistributedLoads();
             threadRunner.SendSMessage(new TopologyOptimizationData(topOptModel.GetLoads().ToArray(), topOptModel.GetSupports().ToArray(),
                 topOptModel.VolumeFraction, topOptModel.PassiveElements, topOptModel.GetConfig()));
         }
