@@ -117,7 +117,7 @@ public class Svec
     // Find insertion position using binary search
     // iv = array of int in ascending order, ll = number of used entries in 'iv'
     // returns: 0 if ll==0
-    // for ll==1: 0 if ik < iv[0], otherwise 1
+    // for ll==1: 0 if ik <= iv[0], otherwise 1
     // otherwise: the position of the last entry not greater than ik,
     // or 0 if ik is smaller than all entries
     public int lower_bound(int[] iv, int ll, int ik)
@@ -131,7 +131,7 @@ public class Svec
 
             if (ll == 1)
             {
-                if (ik < iv[0])
+                if (ik <= iv[0])
                 {
                     return param;
                 }
