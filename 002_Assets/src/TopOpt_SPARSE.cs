@@ -332,7 +332,7 @@ public class TopOpt_SPARSE : TopologyOptimization {
 					Thread.Sleep(100);
 				}
 
-			    while (Paused) {
+			    while (Paused && running) {
 			    	Thread.Sleep(100); // Wait 100 milliseconds while paused
 			    }
 				

@@ -127,7 +127,7 @@ public class TopologyOptimization_DSimple : TopologyOptimizationGame {
 
 		running = true;
 		while (running) {
-			iterationTimer.Start();
+			iterationTimer.Restart();
 			TopologyOptimizationGameData request = getUpdatedTopologyElementDensity();
 
 			if (request == null) {
