@@ -121,4 +121,103 @@ public class SolverCoreTests
         ldl.Solve(b);
         for (int i = 0; i < 4; i++) Assert.Equal(x[i], b[i], 10);
     }
+
+    [Fact]
+    public void SparseVectorsSumARepeatedIndex()
+    {
+        var d = new DSvec();
+        d.AddVal(3, 1.0);
+        d.AddVal(3, 2.0);
+        var f = new Svec();
+        f.AddVal(3, 1f);
+        f.AddVal(3, 2f);
+        Assert.Equal(1, d.GetLen());
+        Assert.Equal(3.0, d.GetVal()[0]);
+        Assert.Equal(1, f.GetLen());
+        Assert.Equal(3f, f.GetVal()[0]);
+    }
+
+    [Fact]
+    public void FastSqrtAndTanhGiveTheirValues()
+    {
+        foreach (float z in new[] { 0.01f, 2f, 4f, 123.4f, 1e6f })
+            Assert.InRange(MathExtra.Sqrt(z), 0.99f * Mathf.Sqrt(z), 1.01f * Mathf.Sqrt(z));
+        Assert.Equal(1f, MathExtra.Tanh(50f));
+        Assert.Equal(-1f, MathExtra.Tanh(-50f));
+        Assert.Equal((float)Math.Tanh(0.7), MathExtra.Tanh(0.7f), 5);
+    }
+
+    [Fact]
+    public void CrsTransposeProductAndCopyOfANonSquareMatrix()
+    {
+        // M = [1 0 2; 0 3 0] (2 x 3), M' * (1, 2) = (1, 6, 2)
+        var wide = new DMatrixCRS(2, 3);
+        wide.AddValue(0, 0, 1);
+        wide.AddValue(0, 2, 2);
+        wide.AddValue(1, 1, 3);
+        wide.Assemble();
+        var y = new double[] { 9, 9, 9 };
+        wide.MatVecProdT(new double[] { 1, 2 }, y);
+        Assert.Equal(new double[] { 1, 6, 2 }, y);
+
+        // M = [1 0; 0 3; 2 0] (3 x 2), M' * (1, 2, 1) = (3, 6)
+        var tall = new MatrixCRS(3, 2);
+        tall.AddValue(0, 0, 1);
+        tall.AddValue(1, 1, 3);
+        tall.AddValue(2, 0, 2);
+        tall.Assemble();
+        var yf = new float[2];
+        tall.MatVecProdT(new float[] { 1, 2, 1 }, yf);
+        Assert.Equal(new float[] { 3, 6 }, yf);
+
+        var copy = new DMatrixCRS(2, 3);
+        copy.CopyMat(wide);
+        copy.Scale(2);
+        copy.AddValue(1, 1, 1);
+        Assert.Equal(new double[] { 1, 2, 3 }, wide.GetVal());
+        Assert.Equal(3.0, wide.GetDiag()[1]);
+        var copyF = new MatrixCRS(3, 2);
+        copyF.CopyMat(tall);
+        copyF.SetZero();
+        Assert.Equal(new float[] { 1, 3, 2 }, tall.GetVal());
+    }
+
+    [Fact]
+    public void SolverRebuildsForANewRefinementOrLoadCaseCount()
+    {
+        var coarse = Cantilever(1, 1);
+        var fine = new TopOptModel(0, 3, 2, 2);
+        fine.Resolution = new Vec2i(15, 10) * 4;
+        fine.SetDefaultLoadsAndSupports();
+        fine.CreateLoad(new Vec2i(20, 20), 90, false).LoadId = 2;
+        Assert.Equal(coarse.GetConfig().TextureWidth, fine.GetConfig().TextureWidth);
+
+        var results = new List<TopologyOptimizationResult>();
+        var solver = new TopOpt_SPARSE_MULTILOAD(results.Add, () => null, m => { }, m => { });
+        solver.Init(new TopologyOptimizationConfig(15, 10, 1, 1, 1, 0), coarse.VolumeFraction);
+        solver.UpdateSettings(Data(coarse));
+        solver.RunIteration();
+        solver.Init(fine.GetConfig(), fine.VolumeFraction);
+        solver.UpdateSettings(Data(fine));
+        solver.RunIteration();
+
+        Assert.Null(results[^1].error);
+        Assert.Equal(15 * 4 * 10 * 4, results[^1].updatedTexture.Length);
+    }
+
+    [Fact]
+    public void PausedSolverStopsWhenDestroyed()
+    {
+        var model = Cantilever();
+        var data = Data(model);
+        int results = 0;
+        var solver = new TopOpt_DSPARSE_MULTILOAD(r => Interlocked.Increment(ref results), () => Interlocked.Exchange(ref data, null), m => { }, m => { });
+        solver.Paused = true;
+        var thread = new Thread(solver.OptimizeTopology) { IsBackground = true };
+        thread.Start();
+        for (var clock = Stopwatch.StartNew(); results == 0 && clock.Elapsed.TotalSeconds < 30;) Thread.Sleep(10);
+        Assert.Equal(1, results);
+        solver.Destroy();
+        Assert.True(thread.Join(3000));
+    }
 }
