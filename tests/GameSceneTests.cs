@@ -121,7 +121,7 @@ public class GameSceneTests : GameSceneTestBase
         Play();
         Assert.Equal("Cantilever", Text("LevelNameLabel"));
         Assert.Equal("max 50%", Text("MaxMaterialLabel"));
-        Do("click BrushSquare3Button");
+        Do("click BrushSquare2Button");
         Paint(1, 18, 29, 10);
         Paint(1, 2, 29, 10);
         Paint(1, 1, 1, 19);
@@ -178,13 +178,32 @@ public class GameSceneTests : GameSceneTestBase
         Start();
         Play();
         Do("click BrushRound3Button");
-        Paint(5, 10, 25, 10);
-        Paint(5, 4, 25, 4);
+        Paint(4, 10, 26, 10);
+        Paint(4, 4, 26, 4);
         Settle();
-        Assert.Equal("80%", Text("MaterialLabel"));
+        Assert.Equal("74%", Text("MaterialLabel"));
         Assert.Equal(Color.red, GameObject.Find("MaterialLabel").GetComponent<UILabel>().color);
         Assert.InRange(gui.Compliance, 1, 1e5f);
         Assert.Equal(0, gui.score);
+    }
+
+    [Fact]
+    public void EachBrushButtonPaintsItsShapeAndTheClockMoves()
+    {
+        Start();
+        Play();
+        var cells = game.Level.Model.PassiveElements;
+        Do("click BrushSquare3Button");
+        Paint(8, 10);
+        Do("click BrushRound3Button");
+        Paint(20, 10);
+        Assert.Equal(PassiveElementType.PassiveMaterial, cells.GetElement(new Vec2i(10, 12)));
+        Assert.Equal(PassiveElementType.PassiveMaterial, cells.GetElement(new Vec2i(24, 10)));
+        Assert.Equal(PassiveElementType.None, cells.GetElement(new Vec2i(24, 14)));
+
+        var clock = Find<CountDownClock>();
+        clock.SetWindowsCoords(new Vector2(100, 50));
+        Assert.Equal(new Vector2(100, 50), clock.GetWindowsCoords());
     }
 
     [Fact]
