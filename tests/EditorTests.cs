@@ -162,6 +162,27 @@ public class EditorTests : GameSceneTestBase
     }
 
     [Fact]
+    public void AnOpenedLevelKeepsItsDomainSizeAndARedrawFreesTheOldTexture()
+    {
+        var gv = Start();
+        gv.gameLevel = new GameLevel("1");
+        gv.gameLevel.CreateDefaultLevel();
+        UnityPlayer.LoadLevel("Editor");
+        var config = Find<LevelEditorConfigGUI>();
+        config.domainWidthSlider.value = config.domainHeightSlider.value = 1;
+        UnityPlayer.Frames(3);
+        Do("click ConfigButton", "click DomainButton");
+        Assert.Equal(new Vec2i(30, 20), Level.Model.Resolution);
+
+        var updater = Find<TextureUpdater>();
+        var old = updater.texture;
+        Find<GameEditorController>().UpdateTexture();
+        UnityPlayer.Frame();
+        Assert.True(old == null);
+        Assert.False(updater.texture == null);
+    }
+
+    [Fact]
     public void MovingAComponentStaysInsideTheDomain()
     {
         var model = EditDefaultLevel();

@@ -27,6 +27,7 @@ public class TextureUpdater : MonoBehaviour
         int subdivisions = model.Ndopt * model.Ndvis;
         textureWidth = model.OptResolution.x * subdivisions;
         textureHeight = model.OptResolution.y * subdivisions;
+        Destroy(texture);
         texture = new Texture2D(textureWidth, textureHeight, TextureFormat.ARGB32, false);
         texture.filterMode = FilterMode.Point;
         renderer.material.mainTexture = texture;
