@@ -93,6 +93,12 @@ public class GameStartTests : IDisposable
         Until(() => server.State.Devices[SystemInfo.deviceUniqueIdentifier] != admin);
         Assert.Equal("", Start().DisplayName);
         Assert.Null(GameObject.Find("AdminButton"));
+
+        server.Stop();
+        Host.Run("click LoginButton");
+        Host.Run("type EmailInput player@example.com");
+        Host.Run("click SubmitEmailButton");
+        Until(() => GameObject.Find("MainGUI") != null);
     }
 
     [Fact]
@@ -216,6 +222,42 @@ public class GameStartTests : IDisposable
         Assert.Equal(0, stat.GetNumberOfStars(levels[1]));
         first.levelVersion = 2;
         Assert.Equal(0, stat.GetNumberOfStars(first));
+        DB.Level.SaveTestLevel(first);
+        Assert.Equal("1", DB.Level.LoadTestLevel("1").GetLevelCategoryId());
+    }
+
+    [Fact]
+    public void AFailedRequestIsNeitherReadAsALevelOrLevelStatNorCached()
+    {
+        var gv = Start().globalValues;
+        server.State.Stats.Add(new GameServer.Stat { Id = "9", Player = gv.player.playerid, Category = "1", Global = true,
+            Data = "{\"101\":3}", Highscore = "{\"101\":0.028}", LevelVersion = "{\"101\":1}" });
+        GameLevel[] levels = null;
+        LevelStat stat = null;
+        GameLevel level = null;
+        string error = null;
+        Action load = () => Run(DB.Level.LoadLevels(gv, "1", gv.player.playerid, true, LevelDB.LoadLevelType.GlobalLevels, (l, s) => { levels = l; stat = s; }));
+        load();
+        Run(DB.Level.LoadLevelAndModel("1", "101", true, l => level = l, e => { }));
+        server.Stop();
+        new PlayerPrefsCache("LevelStatCache").Clear();
+        load();
+        Assert.Null(stat);
+        Assert.Equal(2, levels.Length);
+        Assert.Equal(3, LevelOfflineDB.LoadLevelStatFromPrefs("1").GetNumberOfStars(levels[0]));
+
+        new PlayerPrefsCache("LevelCache").Clear();
+        level = null;
+        levels = null;
+        Run(DB.Level.LoadLevelAndModel("1", "101", true, l => level = l, e => error = e));
+        Assert.NotNull(error);
+        Assert.Null(level);
+        load();
+        Assert.Null(levels);
+        server = new GameServer();
+        server.Start(new Uri(DB.SERVER).Port, "admin@example.com", mail);
+        load();
+        Assert.Equal(2, levels.Length);
     }
 
     [Fact]
