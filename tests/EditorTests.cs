@@ -183,6 +183,15 @@ public class EditorTests : GameSceneTestBase
     }
 
     [Fact]
+    public void AFailedSaveGoesOfflineAndNotBackToTheList()
+    {
+        EditDefaultLevel();
+        server.Stop();
+        Do("click SaveAndExitButton");
+        Until(() => Application.loadedLevelName == "OfflineMode");
+    }
+
+    [Fact]
     public void MovingAComponentStaysInsideTheDomain()
     {
         var model = EditDefaultLevel();
