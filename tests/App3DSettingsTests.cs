@@ -152,7 +152,7 @@ public class App3DSettingsTests : IDisposable
 
         Transform cube = GameObject.Find("ViewCube").transform, camera = Camera.main.transform;
         Vector3 target = app.rotateAroundTarget.targetTransform.position;
-        Assert.True(camera.position.y > target.y + 1);
+        Near(-Vector3.one.normalized, camera.forward);
         Do("click FaceY+", "frames 61");
         Assert.True(Vector3.Angle(Vector3.up, camera.position - target) < 2);
         Do("click FaceX+", "frames 61");
@@ -171,6 +171,42 @@ public class App3DSettingsTests : IDisposable
         Do("click Perspective");
         Assert.False(Camera.main.orthographic || app.postRenderCamera.orthographic);
         Assert.Equal("Perspective view", Text("Message"));
+    }
+
+    [Fact]
+    public void SymmetryPanelAndDomainBoundsFollowTheModelsSymmetry()
+    {
+        SymmetryPanel panel = UnityEngine.Object.FindObjectOfType<SymmetryPanel>();
+        Bounds bounds = new Bounds();
+        app.OnDomainBoundaryChanged += b => bounds = b;
+        panel.enabled = true;
+        panel.enabled = false;
+        Model.Symmetry = new Vec3i(0, -1, 0);
+        panel.enabled = true;
+        Assert.True(panel.symmetryY[0].value && !panel.symmetryY[1].value);
+        Model.Symmetry = new Vec3i(1, -1, 0);
+        Assert.True(panel.symmetryX[2].value && !panel.symmetryX[1].value);
+        Model.SymmetryEnabled = true;
+        Near(new Vector3(24, 0, 6), bounds.center);
+        Near(new Vector3(48, 24, 12), bounds.size);
+        Assert.Equal(bounds, app.getVisibleDomainBounds());
+        new VoxelVisualization().Update(null);
+    }
+
+    [Fact]
+    public void AnImportedModelWoundTheOtherWayIsPaintedAndDeletedAsAWhole()
+    {
+        File.WriteAllText(Path.Combine(dir, "inverted.obj"), "v 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\nv 0 1 0\nv 0 1 1\nf 4 3 2 1\nf 2 5 1\nf 6 3 4\nf 5 6 4 1\nf 3 6 5 2\n");
+        Console.SetIn(new StringReader(Path.Combine(dir, "inverted.obj") + "\n"));
+        Do("click Add", "click Import", "frames 65");
+        PrimitiveWidget imported = app.SelectedPrimitives.Single();
+        Vector3 screen = Camera.main.WorldToScreenPoint(imported.transform.position);
+        string down = string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} down", screen.x, screen.y), up = string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} up", screen.x, screen.y);
+        Do("click Augment", "click PassiveMaterial", down, up);
+        Assert.Equal(PrimitiveWidgetType.PassiveElemMat, imported.PrimitiveType);
+        Until(() => PrimitiveWidget.modelIsUpdating == 0);
+        Do("click Primitives", "click Delete", down, up, "frames 1");
+        Assert.True(imported == null);
     }
 
     [Fact]
