@@ -95,7 +95,7 @@ public class App25Tests : IDisposable
         Assert.Equal(new Vec2i(15, 5), load.Position);
         Host.Run("gui ROTATE");
         Drag(58, 20, 60, 23);
-        Assert.Equal(-180, load.Rotation);
+        Assert.Equal(0, load.Rotation);
         Host.Run("gui LOAD_SCALED");
         Mouse(60, 20, "down");
         Mouse(60, 20, "drag", 200);
@@ -173,9 +173,22 @@ public class App25Tests : IDisposable
     {
         Host.Run("gui ROTATE");
         Drag(98, 24, 103, 25);
-        Assert.Equal(-250, app.topOptModel.Loads[0].Rotation);
+        Assert.Equal(-70, app.topOptModel.Loads[0].Rotation);
         Drag(1, 0, 2, 3);
-        Assert.Equal(90, app.topOptModel.Supports[0].Rotation);
+        Assert.Equal(90, (app.topOptModel.Supports[0].Rotation + 360) % 360);
+    }
+
+    [Fact]
+    public void RotationTurnsByTheMouseTurnFromTheComponentsOwnAngle()
+    {
+        ModelComponentLoad load = app.topOptModel.Loads[0];
+        Host.Run("gui ROTATE");
+        Mouse(96, 24, "down");
+        Mouse(96, 24, "drag");
+        Assert.Equal(90, load.Rotation);
+        Mouse(100, 28, "drag");
+        Mouse(100, 28, "up");
+        Assert.Equal(0, load.Rotation);
     }
 
     [Fact]
