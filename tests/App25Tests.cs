@@ -228,6 +228,25 @@ public class App25Tests : IDisposable
         Assert.Equal(PassiveElementType.PassiveMaterial, app.topOptModel.PassiveElements.GetElement(new Vec2i(12, 4)));
     }
 
+    [Fact]
+    public void ModelKeepsTheIdAndLoadCasesItIsBuiltWith()
+    {
+        Hashtable json = new TopOptModel(7, 2).ToJSON();
+        Assert.Equal((7, 2), ((int)json["modelId"], (int)json["maxNumberOfLoadCases"]));
+    }
+
+    [Fact]
+    public void PassiveElementsUpdatedFromDensitiesSerializeTheirMaterialVoidsAndOverwrites()
+    {
+        var passive = new PassiveElements(3, 2, 1, 1);
+        passive.UpdateUsingElementDensities(new float[] { 1, 0, 0, 1, 1, 0 });
+        Assert.Equal(new short[] { 0, 3, 0, 0, 0, 1, 1, 2, 0 }, passive.Serialize());
+        passive.SetElement(new Vec2i(2, 1), PassiveElementType.PassiveVoid);
+        passive.SetOverwriteActive(new Vec2i(0, 1), new Vec2i(3, 1), new Vec2i(0, 0));
+        passive.UpdateUsingElementDensities(new float[] { 1, 0, 0, 1, 1, 1 });
+        Assert.Equal(new short[] { 1, 3, 3, 2, 1, 0, 0, 1, 1, 2, 0, 0, 1, 1, 1, 2, 1 }, passive.Serialize());
+    }
+
     static (Vector3 min, Vector3 max, float volume) Measure(string obj)
     {
         var v = obj.Split('\n').Where(l => l.StartsWith("v ")).Select(l => l.Split(' ').Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray()).Select(a => new Vector3(a[0], a[1], a[2])).ToArray();
