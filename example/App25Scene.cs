@@ -64,7 +64,8 @@ public static partial class Scenes
         var go = new GameObject(name);
         go.transform.position = new Vector3(0, 0, z);
         go.AddComponent<MeshRenderer>().sharedMaterial = Kit.Mat(name);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
+        T component = go.GetComponent<T>();
+        return component != null ? component : go.AddComponent<T>();
     }
 
     static GameObject PreviewSprite(string name, Component parent, UIAtlas atlas)
