@@ -95,7 +95,7 @@ public class App25Tests : IDisposable
         Assert.Equal(new Vec2i(15, 5), load.Position);
         Host.Run("gui ROTATE");
         Drag(58, 20, 60, 23);
-        Assert.Equal(-180, load.Rotation);
+        Assert.Equal(0, load.Rotation);
         Host.Run("gui LOAD_SCALED");
         Mouse(60, 20, "down");
         Mouse(60, 20, "drag", 200);
@@ -173,9 +173,22 @@ public class App25Tests : IDisposable
     {
         Host.Run("gui ROTATE");
         Drag(98, 24, 103, 25);
-        Assert.Equal(-250, app.topOptModel.Loads[0].Rotation);
+        Assert.Equal(-70, app.topOptModel.Loads[0].Rotation);
         Drag(1, 0, 2, 3);
-        Assert.Equal(90, app.topOptModel.Supports[0].Rotation);
+        Assert.Equal(90, (app.topOptModel.Supports[0].Rotation + 360) % 360);
+    }
+
+    [Fact]
+    public void RotationTurnsByTheMouseTurnFromTheComponentsOwnAngle()
+    {
+        ModelComponentLoad load = app.topOptModel.Loads[0];
+        Host.Run("gui ROTATE");
+        Mouse(96, 24, "down");
+        Mouse(96, 24, "drag");
+        Assert.Equal(90, load.Rotation);
+        Mouse(100, 28, "drag");
+        Mouse(100, 28, "up");
+        Assert.Equal(0, load.Rotation);
     }
 
     [Fact]
@@ -213,6 +226,25 @@ public class App25Tests : IDisposable
         Click(C(4), C(4));
         Assert.Equal(1, Count(PassiveElementType.PassiveMaterial));
         Assert.Equal(PassiveElementType.PassiveMaterial, app.topOptModel.PassiveElements.GetElement(new Vec2i(12, 4)));
+    }
+
+    [Fact]
+    public void ModelKeepsTheIdAndLoadCasesItIsBuiltWith()
+    {
+        Hashtable json = new TopOptModel(7, 2).ToJSON();
+        Assert.Equal((7, 2), ((int)json["modelId"], (int)json["maxNumberOfLoadCases"]));
+    }
+
+    [Fact]
+    public void PassiveElementsUpdatedFromDensitiesSerializeTheirMaterialVoidsAndOverwrites()
+    {
+        var passive = new PassiveElements(3, 2, 1, 1);
+        passive.UpdateUsingElementDensities(new float[] { 1, 0, 0, 1, 1, 0 });
+        Assert.Equal(new short[] { 0, 3, 0, 0, 0, 1, 1, 2, 0 }, passive.Serialize());
+        passive.SetElement(new Vec2i(2, 1), PassiveElementType.PassiveVoid);
+        passive.SetOverwriteActive(new Vec2i(0, 1), new Vec2i(3, 1), new Vec2i(0, 0));
+        passive.UpdateUsingElementDensities(new float[] { 1, 0, 0, 1, 1, 1 });
+        Assert.Equal(new short[] { 1, 3, 3, 2, 1, 0, 0, 1, 1, 2, 0, 0, 1, 1, 1, 2, 1 }, passive.Serialize());
     }
 
     static (Vector3 min, Vector3 max, float volume) Measure(string obj)
