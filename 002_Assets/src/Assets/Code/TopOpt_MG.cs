@@ -326,15 +326,15 @@ public class TopOpt_MG : TopologyOptimization {
 			F[x]+=forces[i].directionX; F[y]+=forces[i].directionY;
 		}
 		
-		int[] fixed2=new int[supports.Length];
+		int[] fixedDofs=new int[supports.Length];
 		for(int i=0;i<supports.Length;i++){
-			int fixed1=2*(supports[i].positionX*ny + supports[i].positionY)+ (int)supports[i].directionX;
-			fixed2[i]=fixed1;
+			int fixedDof=2*(supports[i].positionX*ny + supports[i].positionY)+ (int)supports[i].directionX;
+			fixedDofs[i]=fixedDof;
 		}
 		
 		penalVec[0].SetZero();
-		for(int i=0;i<fixed2.Length;i++){
-			penalVec[0].SetVal(fixed2[i],1e7f);
+		for(int i=0;i<fixedDofs.Length;i++){
+			penalVec[0].SetVal(fixedDofs[i],1e7f);
 		}
 		
 		for(int k=0;k<nlevels-1;k++){
@@ -354,7 +354,7 @@ public class TopOpt_MG : TopologyOptimization {
 		}
 
 		LDL.Factorize(KK[nlevels-1]);
-		SolvePCG(fixed2);
+		SolvePCG(fixedDofs);
 	}
 	
 	//MG PCG solver

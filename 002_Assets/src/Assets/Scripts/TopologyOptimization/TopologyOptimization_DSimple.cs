@@ -289,8 +289,8 @@ public class TopologyOptimization_DSimple : TopologyOptimizationGame {
 					int el = 0;
 					int ely_nely_elx = ely + elx * ney;
 
-					var coarseElement = (byte)passiveBlock.GetFineGridElement(ely_nely_elx);
-					bool removedElement = (coarseElement & (1 << 0)) == 1;
+					var mask = (byte)passiveBlock.GetFineGridElement(ely_nely_elx);
+					bool removedElement = (mask & (1 << 0)) == 1;
 
 					var Emin = removedElement ? 1e-9f : this.Emin;
 					double v = Emin + Math.Pow(rhoPhys[ely_nely_elx], penal) * (Emax - Emin);
@@ -314,11 +314,11 @@ public class TopologyOptimization_DSimple : TopologyOptimizationGame {
 		this.destroyed = true;
 	}
 
-	protected void UpdateSettings(TopologyOptimizationComponentData[] loads, TopologyOptimizationComponentData[] supports, PassiveElements blocks_, TopologyOptimizationConfig config) {
+	protected void UpdateSettings(TopologyOptimizationComponentData[] loads, TopologyOptimizationComponentData[] supports, PassiveElements blocks, TopologyOptimizationConfig config) {
 		this.loads = loads;
 		this.supports = supports;
 
-		passiveBlock = blocks_;
+		passiveBlock = blocks;
 
 		//set activeLoadCases
 		newLoadCases.Clear();
