@@ -329,7 +329,7 @@ public class TopOpt_SPARSE : TopologyOptimization {
 				runningSlowmotion = change < 0.001f;
 				
 				if(runningSlowmotion) {
-					Thread.Sleep(100);
+					Thread.Sleep(SLOWMOTION_WAIT_MS);
 				}
 
 			    while (Paused && running) {

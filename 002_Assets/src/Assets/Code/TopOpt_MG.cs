@@ -305,7 +305,7 @@ public class TopOpt_MG : TopologyOptimization {
 				runningSlowmotion = change < 0.001f;
 				
 				if(runningSlowmotion) {
-					Thread.Sleep(100);
+					Thread.Sleep(SLOWMOTION_WAIT_MS);
 				}
 			}
 		}
