@@ -10,12 +10,12 @@ public class TestPanels : MonoBehaviour
 
     public virtual void OnGUI()
     {
-        GUI.BeginGroup(new Rect(Screen.width * 0.5f - 90, Screen.height * 0.5f - 80, (float)180, (float)160));
-        GUI.Box(new Rect((float)0, (float)0, (float)180, (float)160), string.Empty);
-        if (GUI.Button(new Rect((float)20, (float)20, (float)140, (float)30), "Open File")) OpenFile();
-        if (GUI.Button(new Rect((float)20, (float)50, (float)140, (float)30), "Save File")) SaveFile();
-        if (GUI.Button(new Rect((float)20, (float)80, (float)140, (float)30), "Show Warning")) NativePanels.SetWarningMessage("This is a hello world! warning", NativePanels.MessageButtons.OK);
-        if (GUI.Button(new Rect((float)20, (float)110, (float)140, (float)30), "Show Warning 2"))
+        GUI.BeginGroup(new Rect(Screen.width * 0.5f - 90, Screen.height * 0.5f - 80, 180, 160));
+        GUI.Box(new Rect(0, 0, 180, 160), string.Empty);
+        if (GUI.Button(new Rect(20, 20, 140, 30), "Open File")) OpenFile();
+        if (GUI.Button(new Rect(20, 50, 140, 30), "Save File")) SaveFile();
+        if (GUI.Button(new Rect(20, 80, 140, 30), "Show Warning")) NativePanels.SetWarningMessage("This is a hello world! warning", NativePanels.MessageButtons.OK);
+        if (GUI.Button(new Rect(20, 110, 140, 30), "Show Warning 2"))
         {
             int option = NativePanels.SetWarningMessage("This is a hello world! warning with two options", NativePanels.MessageButtons.YESNO);
             Debug.Log("Ths optionReturned was: " + (option).ToString());
