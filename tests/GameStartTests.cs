@@ -272,9 +272,9 @@ public class GameStartTests : IDisposable
         var stat = new LevelStat("0", "p", "1", true, new Hashtable(), new Hashtable(), new Hashtable());
         Assert.True(stat.RegisterScore("101", 2, 0.024f, 1));
         Assert.False(stat.RegisterScore("101", 1, 0.02f, 1));
-        Assert.Equal(2, stat.GettNumberOfStarsIgnoreLevelVersion("101"));
+        Assert.Equal(2, stat.GetNumberOfStarsIgnoreLevelVersion("101"));
         Assert.True(stat.RegisterScore("101", 1, 0.02f, 2));
-        Assert.Equal(1, stat.GettNumberOfStarsIgnoreLevelVersion("101"));
+        Assert.Equal(1, stat.GetNumberOfStarsIgnoreLevelVersion("101"));
     }
 
     [Fact]
