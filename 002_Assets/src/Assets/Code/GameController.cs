@@ -65,7 +65,7 @@ public class GameController : MonoBehaviour {
 		Vec2i size = model.OptResolution;
 		painterCanvas.transform.localScale = new Vector3(size.x, size.y, 1);
 		painterCanvas.transform.position = new Vector3(size.x / 2f, size.y / 2f, 0);
-		painterCanvas.UpdateTextureDiminsions(size.x, size.y, model, level.initialMaterialFilled);
+		painterCanvas.UpdateTextureDimensions(size.x, size.y, model, level.initialMaterialFilled);
 		(FindObjectOfType(typeof(CameraTracker)) as CameraTracker).TopOptModel = model;
 
 		runner = new ThreadRunner<TopologyOptimizationGameData, TopologyOptimizationGameResult>(false);
